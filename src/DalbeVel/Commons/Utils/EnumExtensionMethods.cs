@@ -1,0 +1,47 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Reflection;
+
+namespace com.quadaro.commons
+{
+    public static class EnumExtensionMethods
+    {
+        private static Dictionary<String, String> enumDescriptionCache = new Dictionary<string, string>();
+        private static Object _enumDescriptionCacheLock = new object();
+        private const String enumDescriptionCacheKeyTemplate = "{0}_{1}";
+
+        public static String ToDescription(this Enum en)
+        {
+            Type type = en.GetType();
+            String namespaceName = type.FullName;
+            String simpleEnumName = en.ToString();
+            String description = simpleEnumName;
+            String cacheKey = String.Format(enumDescriptionCacheKeyTemplate,
+                                            namespaceName,
+                                            simpleEnumName);
+
+            if (enumDescriptionCache.ContainsKey(cacheKey))
+            {
+                return enumDescriptionCache[cacheKey];
+            }
+
+            MemberInfo[] memberInfo = type.GetMember(simpleEnumName);
+            if (memberInfo != null && memberInfo.Length > 0)
+            {
+                object[] attributes = memberInfo[0].GetCustomAttributes(typeof(DescriptionAttribute), false);
+                if (attributes != null && attributes.Length > 0)
+                {
+                    description = ((DescriptionAttribute)attributes[0]).Description;
+                }
+            }
+
+            lock (_enumDescriptionCacheLock)
+            {
+                enumDescriptionCache[cacheKey] = description;
+            }
+
+            return description;
+        }
+    }
+}
