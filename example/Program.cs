@@ -13,6 +13,7 @@ namespace com.quadaro.commons.Example
             string password = args.Length > 0 ? args[0] : string.Empty;
 
             Console.WriteLine("Application: " + ApplicationSettings.getApplicationSetting("applicationName"));
+            Console.WriteLine("Machine id: " + EncryptionHelper.getCurrentMachineUUID());
 
             PasswordStrength strength = PasswordHelper.getPasswordStrengthLevel(password);
             Console.WriteLine("Password strength: " + strength);
