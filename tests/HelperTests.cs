@@ -92,6 +92,18 @@ namespace com.quadaro.commons.Tests
         }
 
         [Fact]
+        public void CompressionRoundTrip()
+        {
+            byte[] bytes = Encoding.UTF8.GetBytes(new string('x', 10000));
+            byte[] compressed = CompressionHelper.Compress(bytes);
+            Assert.True(compressed.Length < bytes.Length);
+            Assert.Equal(bytes, CompressionHelper.Decompress(compressed));
+
+            const string TEXT = "hello hello, ñandú über Straße";
+            Assert.Equal(TEXT, CompressionHelper.Decompress(CompressionHelper.Compress(TEXT)));
+        }
+
+        [Fact]
         public void RandomIndexOutsideTheGivenSet()
         {
             for (int i = 0; i < 20; i++)

@@ -14,7 +14,7 @@ namespace com.quadaro.commons
         {
             byte[] data = Encoding.UTF8.GetBytes(plainText);
             data = Compress(data);
-            plainText = Encoding.UTF8.GetString(data);
+            plainText = System.Convert.ToBase64String(data);
             return plainText;
         }
 
@@ -37,7 +37,7 @@ namespace com.quadaro.commons
 
         public static string Decompress(string plainText)
         {
-            byte[] data = Encoding.UTF8.GetBytes(plainText);
+            byte[] data = System.Convert.FromBase64String(plainText);
             data = Decompress(data);
             plainText = Encoding.UTF8.GetString(data);
             return plainText;
