@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using com.quadaro.commons.sqldependency;
 using log4net;
 using log4net.Appender;
 using log4net.Core;
@@ -10,7 +11,7 @@ using Xunit;
 namespace com.quadaro.commons.Tests
 {
     /// <summary>
-    /// What reads the config file: ApplicationSettings, and the static start of Logger.
+    /// What reads the config file: ApplicationSettings, and the static start of Logger and SQLCacheHelper.
     /// </summary>
     public class ConfigurationTests
     {
@@ -60,6 +61,21 @@ namespace com.quadaro.commons.Tests
             Memory();
             AdoNetAppender database = LogManager.GetRepository().GetAppenders().OfType<AdoNetAppender>().Single();
             Assert.Equal(LOG4NET_CONNECTION_STRING, database.ConnectionString);
+        }
+
+        [Fact]
+        public void SQLCacheHelperStartsEachConfiguredConnection()
+        {
+            MemoryAppender memory = Memory();
+            RuntimeHelpers.RunClassConstructor(typeof(SQLCacheHelper).TypeHandle);
+
+            // no server answers the configured connection: its start is logged as a warning
+            LoggingEvent warning = memory.GetEvents().Single(e => e.Level == Level.Warn);
+            Assert.Equal(typeof(SQLCacheHelper).FullName, warning.LoggerName);
+            Assert.Equal("Initiating SQLCacheHelper warning, connection string: " + LOG4NET_CONNECTION_STRING, warning.RenderedMessage);
+
+            // a connection once started is not started again
+            SQLCacheHelper.startDependency(LOG4NET_CONNECTION_STRING);
         }
     }
 }
