@@ -22,6 +22,7 @@ namespace System.Management
             List<ManagementObject> instances = new List<ManagementObject>();
             if (path == "Win32_Processor")
             {
+                string maxFrequency = read("/sys/devices/system/cpu/cpu0/cpufreq/cpuinfo_max_freq");
                 foreach (string block in File.ReadAllText("/proc/cpuinfo").Split(new string[] { "\n\n" }, StringSplitOptions.RemoveEmptyEntries))
                 {
                     Dictionary<string, string> cpuinfo = new Dictionary<string, string>();
@@ -33,7 +34,6 @@ namespace System.Management
                             cpuinfo[line.Substring(0, colon).Trim()] = line.Substring(colon + 1).Trim();
                         }
                     }
-                    string maxFrequency = read("/sys/devices/system/cpu/cpu0/cpufreq/cpuinfo_max_freq");
                     ManagementObject processor = new ManagementObject();
                     processor.properties["Name"] = find(cpuinfo, "model name");
                     processor.properties["Manufacturer"] = find(cpuinfo, "vendor_id") ?? find(cpuinfo, "CPU implementer");
