@@ -59,6 +59,8 @@ namespace com.quadaro.commons.Tests
                 Assert.NotNull(dependency);
                 Assert.Same(values, CacheHelper.Cache["customer 7"]);
                 Assert.Contains("SELECT Name FROM dbo.Customers WHERE Id = @id", server.Statements);
+                // the dependency listener was started on the command's connection
+                Assert.Contains(server.Statements, s => s.Contains("is_broker_enabled"));
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Data.SqlClient;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using com.quadaro.commons.sqldependency;
@@ -72,10 +73,10 @@ namespace com.quadaro.commons.Tests
             // no server answers the configured connection: its start is logged as a warning
             LoggingEvent warning = memory.GetEvents().Single(e => e.Level == Level.Warn);
             Assert.Equal(typeof(SQLCacheHelper).FullName, warning.LoggerName);
-            Assert.Equal("Initiating SQLCacheHelper warning, connection string: " + LOG4NET_CONNECTION_STRING, warning.RenderedMessage);
+            Assert.Equal("Initiating SQLCacheHelper warning, connection string: log4netConnectionString", warning.RenderedMessage);
 
-            // a connection once started is not started again
-            SQLCacheHelper.startDependency(LOG4NET_CONNECTION_STRING);
+            // a connection whose start failed is started again
+            Assert.Throws<SqlException>(() => SQLCacheHelper.startDependency(LOG4NET_CONNECTION_STRING));
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.IO;
-using System.Linq;
 using System.Text;
 using com.quadaro.commons.security.serviceprovider.config;
 using Xunit;
@@ -33,9 +32,11 @@ namespace com.quadaro.commons.Tests
             Assert.Equal(new[] { 2 }, AspxGridLayoutHelper.GetGroupingColumnsIndex(grouped));
 
             grouped = AspxGridLayoutHelper.AddGroupByColumn(grouped, AspxGridSort.SortDescending, 5);
-            Assert.StartsWith("page4|group2|sort3|", grouped);
-            Assert.Contains("|d5|", grouped);
-            Assert.Equal(new[] { 2, 5 }, AspxGridLayoutHelper.GetGroupingColumnsIndex(grouped).OrderBy(i => i));
+            Assert.Equal("page4|group2|sort3|a2|d5|a3", grouped);
+            Assert.Equal(new[] { 2, 5 }, AspxGridLayoutHelper.GetGroupingColumnsIndex(grouped));
+            Assert.Equal(grouped, AspxGridLayoutHelper.RemoveGroupingByColumn(grouped, 3));
+            grouped = AspxGridLayoutHelper.RemoveGroupingByColumn(grouped, 2);
+            Assert.Equal("page4|group1|sort2|d5|a3", grouped);
             Assert.Equal(layout, AspxGridLayoutHelper.RemoveGroupingByColumn(grouped, 5));
         }
 
@@ -120,20 +121,6 @@ namespace com.quadaro.commons.Tests
         }
 
         [Fact]
-        public void PageCountAndRedirectStrings()
-        {
-            Assert.Equal(4, PageHelper.getPageNumber(10, 3));
-            Assert.Equal(0, PageHelper.getPageNumber(9, 0));
-
-            Assert.Equal("list.aspx?id=7", PageHelper.getRedirectString("list.aspx", "id", "7"));
-            NameValueCollection values = new NameValueCollection();
-            values.Add("id", "7");
-            values.Add("page", "2");
-            Assert.Equal("list.aspx?id=7;page=2", PageHelper.getRedirectString("list.aspx", values));
-            Assert.Equal("list.aspx", PageHelper.getRedirectString("list.aspx", new NameValueCollection()));
-        }
-
-        [Fact]
         public void ServerAndClientPaths()
         {
             Assert.Equal(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.xml"), PathHelper.LocateServerPath("data.xml"));
@@ -147,6 +134,7 @@ namespace com.quadaro.commons.Tests
         public void Sha256Hash()
         {
             Assert.Equal("ungWv48Bz+pBQUDeXa4iI7ADYaOWF3qctBD/YfIAFa0=", Sha256Helper.DoHash("abc"));
+            Assert.NotEqual(Sha256Helper.DoHash("año"), Sha256Helper.DoHash("aêo"));
         }
 
         [Fact]
@@ -158,6 +146,28 @@ namespace com.quadaro.commons.Tests
             Assert.Equal(add.GetHashCode(), new RemoveConfigElement("membership").GetHashCode());
             Assert.False(add.Equals(new RemoveConfigElement("roles")));
             Assert.False(add.Equals(new ClearConfigElemnt()));
+        }
+    }
+
+    /// <summary>
+    /// The redirect strings are encoded by HttpUtility, whose encoder reads the HttpRuntime settings.
+    /// </summary>
+    [Collection(HttpRuntimeLast.NAME)]
+    public class PageHelperTests
+    {
+        [Fact]
+        public void PageCountAndRedirectStrings()
+        {
+            Assert.Equal(4, PageHelper.getPageNumber(10, 3));
+            Assert.Equal(0, PageHelper.getPageNumber(9, 0));
+
+            Assert.Equal("list.aspx?id=7", PageHelper.getRedirectString("list.aspx", "id", "7"));
+            NameValueCollection values = new NameValueCollection();
+            values.Add("id", "7");
+            values.Add("q", "a&b c");
+            Assert.Equal("list.aspx?id=7&q=a%26b+c", PageHelper.getRedirectString("list.aspx", values));
+            Assert.Equal("find.aspx?q=a%26b+c", PageHelper.getRedirectString("find.aspx", "q", "a&b c"));
+            Assert.Equal("list.aspx", PageHelper.getRedirectString("list.aspx", new NameValueCollection()));
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Linq;
+using System.Reflection;
 using log4net.Appender;
 using log4net.Core;
 using Xunit;
@@ -13,6 +14,7 @@ namespace com.quadaro.commons.Tests
         {
             public string Name { get; set; }
             public int Age;
+            public object[] Items;
         }
 
         public class PersonRecord
@@ -20,6 +22,32 @@ namespace com.quadaro.commons.Tests
             public string Name;
             public int Age { get; set; }
             public string Note;
+        }
+
+        public class Account
+        {
+            public decimal Balance;
+            public Guid Id;
+            public TimeSpan Term;
+            public DayOfWeek Day;
+            public Account Partner;
+        }
+
+        public class Archive
+        {
+            public class Person
+            {
+                public string Title;
+            }
+        }
+
+        public class Broken
+        {
+            public int Value
+            {
+                get { throw new NotSupportedException(); }
+                set { throw new NotSupportedException(); }
+            }
         }
 
         public class NotSerializable
@@ -50,6 +78,32 @@ namespace com.quadaro.commons.Tests
             Assert.False(ReflectionHelper.AreEqual(person, record));
             Assert.True(ReflectionHelper.AreEqual(person, record, new[] { "Name" }));
             Assert.False(ReflectionHelper.AreEqual(person, null));
+            Assert.True(ReflectionHelper.AreEqual(new Person { Age = 1 }, new PersonRecord { Age = 1 }));
+
+            Archive.Person archived = new Archive.Person();
+            ReflectionHelper.copyObjects(new Archive.Person { Title = "kept" }, archived);
+            Assert.Equal("kept", archived.Title);
+        }
+
+        [Fact]
+        public void ValuesAndObjectsReferringToEachOtherCompare()
+        {
+            Account first = new Account { Balance = 10.5m, Day = DayOfWeek.Friday };
+            first.Partner = new Account { Partner = first };
+            Account second = new Account { Balance = 10.5m, Day = DayOfWeek.Friday };
+            second.Partner = new Account { Partner = second };
+            Assert.True(ReflectionHelper.AreEqual(first, second));
+
+            second.Partner.Balance = 1;
+            Assert.False(ReflectionHelper.AreEqual(first, second));
+        }
+
+        [Fact]
+        public void APropertyThatThrowsGivesItsOwnError()
+        {
+            Exception read = Assert.Throws<TargetInvocationException>(() => ReflectionHelper.getValue(new Broken(), "Value"));
+            Assert.IsType<NotSupportedException>(read.InnerException);
+            Assert.Throws<TargetInvocationException>(() => ReflectionHelper.setValue(new Broken(), "Value", 1));
         }
 
         [Fact]
@@ -70,7 +124,7 @@ namespace com.quadaro.commons.Tests
         [Fact]
         public void XmlRepresentationAndSerializationRoundTrip()
         {
-            Person person = new Person { Name = "Ana", Age = 41 };
+            Person person = new Person { Name = "Ana", Age = 41, Items = new object[] { 3 } };
             string xml = ReflectionHelper.getXmlRepresentation(person);
             Assert.StartsWith("<Root><Item ", xml);
             Assert.Contains("Name=\"Ana\"", xml);
@@ -82,6 +136,7 @@ namespace com.quadaro.commons.Tests
             ReflectionHelper.DeserializeObject(ref copy, serialized);
             Assert.Equal("Ana", ((Person)copy).Name);
             Assert.Equal(41, ((Person)copy).Age);
+            Assert.Equal(3, ((Person)copy).Items.Single());
 
             Assert.Equal(string.Empty, ReflectionHelper.SerializeObject(null));
         }

@@ -94,7 +94,7 @@ namespace com.quadaro.commons
 
             int sortElementIndex = GROUP_ELEMENT_ABSOLUTE_INDEX + 1;
             elements[sortElementIndex] = getSortElement(getAmountOfSortingColumns(elements[sortElementIndex]) + 1);
-            elements.Insert(sortElementIndex + 1, getSortingGroupingColumnElement(sortCriteria, columnIndex));
+            elements.Insert(sortElementIndex + 1 + groupingColumnsIndex.Length, getSortingGroupingColumnElement(sortCriteria, columnIndex));
             return ToString(elements);
         }
 
@@ -116,13 +116,26 @@ namespace com.quadaro.commons
             List<string> elements = parseLayoutToList(layout);
             int amountOfGroupingColumns = getAmountOfGroupingColumns(elements[GROUP_ELEMENT_ABSOLUTE_INDEX]);
             int sortElementIndex = GROUP_ELEMENT_ABSOLUTE_INDEX + 1;
+            int groupingColumnPosition = Array.IndexOf(GetGroupingColumnsIndex(layout), columnIndex);
 
-            // Removing all sorting columns
-            for (int i = 0; i < amountOfGroupingColumns; i++)
-                elements.RemoveAt(sortElementIndex + 1);
+            // The column is not a grouping column
+            if (groupingColumnPosition < 0)
+            {
+                return layout;
+            }
 
-            elements[sortElementIndex] = getSortElement(getAmountOfSortingColumns(elements[sortElementIndex]) - amountOfGroupingColumns);
-            elements.RemoveAt(GROUP_ELEMENT_ABSOLUTE_INDEX);
+            // Removing the sorting column of the grouping column
+            elements.RemoveAt(sortElementIndex + 1 + groupingColumnPosition);
+
+            elements[sortElementIndex] = getSortElement(getAmountOfSortingColumns(elements[sortElementIndex]) - 1);
+            if (amountOfGroupingColumns > 1)
+            {
+                elements[GROUP_ELEMENT_ABSOLUTE_INDEX] = getGroupElement(amountOfGroupingColumns - 1);
+            }
+            else
+            {
+                elements.RemoveAt(GROUP_ELEMENT_ABSOLUTE_INDEX);
+            }
             return ToString(elements);
         }
 

@@ -24,7 +24,7 @@ namespace com.quadaro.commons
 
         public static string getRedirectString(string pageURL, string parameter, string value)
         {
-            return String.Format("{0}?{1}={2}", pageURL, parameter, value);
+            return String.Format("{0}?{1}={2}", pageURL, HttpUtility.UrlEncode(parameter), HttpUtility.UrlEncode(value));
         }
 
         public static string getRedirectString(string pageURL, NameValueCollection values)
@@ -34,7 +34,7 @@ namespace com.quadaro.commons
             sb.Append("?");
             foreach(String key in values.Keys)
             {
-                sb.Append(String.Format("{0}={1};", key, values[key]));
+                sb.Append(String.Format("{0}={1}&", HttpUtility.UrlEncode(key), HttpUtility.UrlEncode(values[key])));
             }
             sb.Remove(sb.Length-1, 1);
             return sb.ToString();

@@ -9,7 +9,7 @@ namespace com.quadaro.commons
         public static String DoHash(string valueToHash)
         {
             SHA256 sha2 = new SHA256Managed();
-            byte[] hash = sha2.ComputeHash((new ASCIIEncoding()).GetBytes(valueToHash));
+            byte[] hash = sha2.ComputeHash((new UTF8Encoding()).GetBytes(valueToHash));
             return Convert.ToBase64String(hash);
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Reflection;
@@ -7,7 +8,7 @@ namespace com.quadaro.commons
 {
     public static class EnumExtensionMethods
     {
-        private static Dictionary<String, String> enumDescriptionCache = new Dictionary<string, string>();
+        private static ConcurrentDictionary<String, String> enumDescriptionCache = new ConcurrentDictionary<string, string>();
         private static Object _enumDescriptionCacheLock = new object();
         private const String enumDescriptionCacheKeyTemplate = "{0}_{1}";
 

@@ -19,10 +19,12 @@ namespace com.quadaro.commons
         private static Hashtable membersOfType = new Hashtable();
         private static object lck = new object();
         private static Hashtable mappings = new Hashtable();
+        [ThreadStatic]
+        private static ArrayList comparing;
 
         private static string getTypeKey(Type type)
         {
-            return type.Namespace + type.Name;
+            return type.FullName;
         }
 
         private static string getMemberKey(Type type, string member)
@@ -139,6 +141,7 @@ namespace com.quadaro.commons
                     catch (Exception)
                     {
                         FieldInfo finfo = mi as FieldInfo;
+                        if (finfo == null) throw;
                         return finfo.GetValue(targetobject);
                     }
                 }
@@ -167,6 +170,7 @@ namespace com.quadaro.commons
                     catch (Exception)
                     {
                         FieldInfo finfo = mi as FieldInfo;
+                        if (finfo == null) throw;
                         finfo.SetValue(targetobject, newValue);
                     }
                 }
@@ -221,6 +225,7 @@ namespace com.quadaro.commons
 
         public static bool AreEqual(object source, object target, String[] fields)
         {
+            if (source == null && target == null) return true;
             bool result = (source != null && target != null);
             if (result)
             {
@@ -237,6 +242,7 @@ namespace com.quadaro.commons
                 
                 Type type = source.GetType();
                 if (type.IsPrimitive
+                    || type.IsValueType
                     || type.Equals(typeof(String))
                     || type.Equals(typeof(DateTime)))
                 {
@@ -244,25 +250,40 @@ namespace com.quadaro.commons
                 }
                 else
                 {
-                    Hashtable sourcemem = getMemberInfos(source.GetType());
-                    Hashtable targetmem = getMemberInfos(target.GetType());
-                    Hashtable intersect = getIntersect(source.GetType(), sourcemem, target.GetType(), targetmem);
-                    result = intersect.Count > 0;
-                    if (result)
+                    //un par que ya se esta comparando, por objetos que se refieren entre si, se toma como igual
+                    if (comparing == null) comparing = new ArrayList();
+                    foreach (object[] pair in comparing)
                     {
-                        foreach (String key in intersect.Keys)
+                        if (pair[0] == source && pair[1] == target) return true;
+                    }
+                    object[] current = new object[] { source, target };
+                    comparing.Add(current);
+                    try
+                    {
+                        Hashtable sourcemem = getMemberInfos(source.GetType());
+                        Hashtable targetmem = getMemberInfos(target.GetType());
+                        Hashtable intersect = getIntersect(source.GetType(), sourcemem, target.GetType(), targetmem);
+                        result = intersect.Count > 0;
+                        if (result)
                         {
-                            if (!onlyFields || (fieldTable.ContainsKey(key)))
+                            foreach (String key in intersect.Keys)
                             {
-                                Object value1 = getValue(source, key);
-                                Object value2 = getValue(target, key);
-                                result = AreEqual(value1, value2);
-                                if (!result)
+                                if (!onlyFields || (fieldTable.ContainsKey(key)))
                                 {
-                                    break;
+                                    Object value1 = getValue(source, key);
+                                    Object value2 = getValue(target, key);
+                                    result = AreEqual(value1, value2);
+                                    if (!result)
+                                    {
+                                        break;
+                                    }
                                 }
                             }
                         }
+                    }
+                    finally
+                    {
+                        comparing.Remove(current);
                     }
                 }
                 
@@ -377,6 +398,20 @@ namespace com.quadaro.commons
         }
 
         /// <summary>
+        /// Copies the namespace declarations of one element to another, so that the prefixes of its content stay declared
+        /// </summary>
+        private static void copyNamespaceDeclarations(XmlElement source, XmlElement target)
+        {
+            foreach (XmlAttribute attribute in source.Attributes)
+            {
+                if (attribute.Prefix == "xmlns")
+                {
+                    target.SetAttribute(attribute.Name, attribute.Value);
+                }
+            }
+        }
+
+        /// <summary>
         /// This method serialize the object and add an extra element to the XML string to specify what type is the Object we are serializing.
         /// </summary>
         /// <param name="pObject"></param>
@@ -411,6 +446,7 @@ namespace com.quadaro.commons
 
                 //Generate the serialize object as InnerXml string
                 string tempInner = node.InnerXml;
+                copyNamespaceDeclarations(node, root);
                 root.InnerXml = tempInner;
 
                 //replace the old root with the new one
@@ -444,6 +480,7 @@ namespace com.quadaro.commons
                 String rootName = pObject.GetType().Name;
                 XmlElement node = xmlDocument.CreateElement(rootName);
                 String tempInner = root.InnerXml;
+                copyNamespaceDeclarations(root, node);
                 node.InnerXml = tempInner;
                 xmlDocument.RemoveChild(root);
                 xmlDocument.AppendChild(node);

@@ -32,7 +32,7 @@ namespace com.quadaro.commons.sqldependency
                 }
                 catch (Exception ex)
                 {
-                    Log4NetHelper.LogInstance.Warn(string.Format(ERROR_MESSAGE, connectionStringSettings.ToString()), ex);
+                    Log4NetHelper.LogInstance.Warn(string.Format(ERROR_MESSAGE, connectionStringSettings.Name), ex);
                 }
             }
         }
@@ -51,8 +51,6 @@ namespace com.quadaro.commons.sqldependency
                 {
                     if (!activeConnections.Contains(connStr))
                     {
-                        activeConnections.Add(connStr);
-
                         // IMPORTANT: must be executed to make the sql change notification mechanism "append" the RequestIdentifier
                         // to the Service Broker Service on the database.
                         // The implicit parameter queueName is null, which means that an unique name will be created as the queue name, 
@@ -69,6 +67,8 @@ namespace com.quadaro.commons.sqldependency
                         {
                             throw;
                         }
+
+                        activeConnections.Add(connStr);
                     }
                 }
             }
@@ -142,6 +142,7 @@ namespace com.quadaro.commons.sqldependency
 
                                     try
                                     {
+                                        SqlDependency.Start(connectionString);
                                         SqlCacheDependencyAdmin.EnableNotifications(connectionString);
                                     }
                                     catch (Exception)
