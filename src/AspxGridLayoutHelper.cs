@@ -266,7 +266,7 @@ namespace com.quadaro.commons
                 }
                 else
                 {
-                    result = result + "|" + layoutElement;
+                    result = result + ASPX_GRID_LAYOUT_SEPARATOR + layoutElement;
                 }
             }
             return result;

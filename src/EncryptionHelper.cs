@@ -151,8 +151,7 @@ namespace com.quadaro.commons
                 {
                     if (currentMachineSUUID == null)
                     {
-                        string ret = String.Format("{0}||{1}||{2}", cpuId(), biosId(), diskId());
-                        currentMachineSUUID = ret;
+                        currentMachineSUUID = String.Format("{0}||{1}||{2}", cpuId(), biosId(), diskId());
                     }
 
 
@@ -183,9 +182,9 @@ namespace com.quadaro.commons
             return Encrypt(plainText, passPhrase, saltValue, hashAlgorithm, passwordIterations, initVector, keySize);
         }
 
-        public static string Decrypt(string plainText)
+        public static string Decrypt(string cipherText)
         {
-            return Decrypt(plainText, passPhrase, saltValue, hashAlgorithm, passwordIterations, initVector, keySize);
+            return Decrypt(cipherText, passPhrase, saltValue, hashAlgorithm, passwordIterations, initVector, keySize);
         }
 
         public static string Encrypt(string plainText, string passPhrase, string saltValue, string hashAlgorithm, int passwordIterations, string initVector, int keySize)

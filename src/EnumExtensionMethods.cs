@@ -15,11 +15,11 @@ namespace com.quadaro.commons
         public static String ToDescription(this Enum en)
         {
             Type type = en.GetType();
-            String namespaceName = type.FullName;
+            String typeName = type.FullName;
             String simpleEnumName = en.ToString();
             String description = simpleEnumName;
             String cacheKey = String.Format(enumDescriptionCacheKeyTemplate,
-                                            namespaceName,
+                                            typeName,
                                             simpleEnumName);
 
             if (enumDescriptionCache.ContainsKey(cacheKey))

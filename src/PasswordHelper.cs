@@ -73,7 +73,7 @@ namespace com.quadaro.commons
                 function.Append("    }\n");
 
                 function.Append("    if (length <= ");
-                function.Append((int)4);
+                function.Append(4);
                 function.Append(") {\n");
                 function.Append("        return ");
                 function.Append((int)PasswordStrength.WEAK);

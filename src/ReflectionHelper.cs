@@ -341,7 +341,7 @@ namespace com.quadaro.commons
                         Array arr = (Array)value;
                         for (int i = 0; i < arr.Length; i++)
                         {
-                            setObject(child, "Item" + i, arr.GetValue(i), false);
+                            setObject(child, ITEM + i, arr.GetValue(i), false);
                         }
                     }
                     else
@@ -492,8 +492,7 @@ namespace com.quadaro.commons
 
                 MemoryStream memoryStream = new MemoryStream(StringToUTF8ByteArray(pXmlizedString));
                 XmlTextWriter xmlTextWriter = new XmlTextWriter(memoryStream, Encoding.UTF8);
-                object temp = xs.Deserialize(memoryStream);
-                pObject = temp;
+                pObject = xs.Deserialize(memoryStream);
             }
             catch (Exception e)
             {

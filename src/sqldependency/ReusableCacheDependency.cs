@@ -149,8 +149,7 @@ namespace com.quadaro.commons.sqldependency
         {
             get
             {
-                bool changed = InnerDependency.HasChanged;
-                return changed;
+                return InnerDependency.HasChanged;
             }
         }
 
